@@ -178,12 +178,12 @@ namespace pelravel.DraneNo
                     ProcessTimer.Enabled = true;
 
                     // Waits up to 100 × 10 ms = 1 second for the queue to empty. With a 300 ms
-                    // tick, about three queued messages fit in that time. The method returns false
-                    // whether or not the queue emptied.
+                    // tick, about three queued messages fit in that time. The method returns true
+                    // once the queue emptied, and false if it did not within that time.
                     for (n = 0; n < 100; n++)
                     {
                         if (dDataSet.Count == 0)
-                            break;
+                            return true;
                         Thread.Sleep(10);
                     }
                 }
@@ -211,7 +211,7 @@ namespace pelravel.DraneNo
                     for (n = 0; n < 100; n++)
                     {
                         if (dDataSet.Count == 0)
-                            break;
+                            return true;
                         Thread.Sleep(10);
                     }
                 }

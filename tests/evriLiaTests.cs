@@ -48,5 +48,44 @@ namespace pelravel.DraneNo.Tests
             Registry.LocalMachine.DeleteSubKeyTree(sServerKey);
             Assert.Equal(evriLia.evriLiaErrorCode.InternalReference_Failed, Create(sAppId, sImagePath, sConfigurationPath).ErrorCode);
         }
+
+        string ReadToastS()
+        {
+            return File.ReadAllText(Path.Combine(sConfigurationPath, "_ToastS.ini"));
+        }
+
+        [Fact]
+        public void Show_WritesTheToastWithItsOwnImage()
+        {
+            string sOtherImagePath = Path.Combine(sConfigurationPath, "other.png");
+            File.WriteAllText(sOtherImagePath, "");
+
+            Assert.True(Create(sAppId, sImagePath, sConfigurationPath).Show(sOtherImagePath, "Hello" + Environment.NewLine + "world"));
+            Assert.Equal("AppId=" + sAppId + Environment.NewLine + "ImagePath=" + sOtherImagePath + Environment.NewLine + "Content=Hello///r///nworld", ReadToastS());
+        }
+
+        [Fact]
+        public void Show_WithTheDefaultImage_RefusesAnEmptyText()
+        {
+            evriLia toaster = Create(sAppId, sImagePath, sConfigurationPath);
+
+            Assert.True(toaster.Show("Hello"));
+            Assert.Contains("ImagePath=" + sImagePath + Environment.NewLine + "Content=Hello", ReadToastS());
+            Assert.False(toaster.Show(""));
+            Assert.Equal(evriLia.evriLiaErrorCode.ContentText_Failed, toaster.ErrorCode);
+            Assert.True(toaster.Show("Again"));
+        }
+
+        [Fact]
+        public void Show_FollowsTheConstructorsChecks()
+        {
+            evriLia toaster = Create(sAppId, sImagePath + "missing", sConfigurationPath);
+            Assert.False(toaster.Show("Hello"));
+            Assert.True(toaster.Show(sImagePath, "Hello"));
+
+            File.Delete(Path.Combine(sConfigurationPath, "_ToastS.ini"));
+            Assert.False(Create(sAppId, sImagePath, sConfigurationPath + "missing").Show(sImagePath, "Hello"));
+            Assert.False(File.Exists(Path.Combine(sConfigurationPath, "_ToastS.ini")));
+        }
     }
 }
