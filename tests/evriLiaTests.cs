@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -86,6 +87,26 @@ namespace pelravel.DraneNo.Tests
             File.Delete(Path.Combine(sConfigurationPath, "_ToastS.ini"));
             Assert.False(Create(sAppId, sImagePath, sConfigurationPath + "missing").Show(sImagePath, "Hello"));
             Assert.False(File.Exists(Path.Combine(sConfigurationPath, "_ToastS.ini")));
+        }
+
+        [Fact]
+        public void Reply_RaisesActivatedEventUntilRelease()
+        {
+            evriLia toaster = new evriLia(sAppId, sImagePath, sConfigurationPath);
+            string sReplyPath = Path.Combine(sConfigurationPath, "_ToastR.ini");
+            string sResult = null;
+            ManualResetEvent activated = new ManualResetEvent(false);
+            toaster.ActivatedEvent += (sender, e) => { sResult = e.result; activated.Set(); };
+
+            File.WriteAllText(sReplyPath, "Activated=Hello");
+            Assert.True(activated.WaitOne(5000));
+            Assert.Equal("Activated=Hello", sResult);
+            Assert.False(File.Exists(sReplyPath));
+
+            activated.Reset();
+            toaster.Release();
+            File.WriteAllText(sReplyPath, "Activated=Again");
+            Assert.False(activated.WaitOne(1000));
         }
     }
 }
