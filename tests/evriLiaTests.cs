@@ -13,6 +13,7 @@ namespace pelravel.DraneNo.Tests
         const string sServerKey = @"SOFTWARE\PELRAVEL\PELRAVEL Toast Server";
         readonly string sConfigurationPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly string sImagePath;
+        readonly string sToastSPath;
         readonly List<evriLia> lToasters = new List<evriLia>();
 
         public evriLiaTests()
@@ -22,6 +23,7 @@ namespace pelravel.DraneNo.Tests
             Directory.CreateDirectory(sConfigurationPath);
             sImagePath = Path.Combine(sConfigurationPath, "toast.png");
             File.WriteAllText(sImagePath, "");
+            sToastSPath = Path.Combine(sConfigurationPath, "_ToastS.ini");
         }
 
         public void Dispose()
@@ -50,11 +52,6 @@ namespace pelravel.DraneNo.Tests
             Assert.Equal(evriLia.evriLiaErrorCode.InternalReference_Failed, Create(sAppId, sImagePath, sConfigurationPath).ErrorCode);
         }
 
-        string ReadToastS()
-        {
-            return File.ReadAllText(Path.Combine(sConfigurationPath, "_ToastS.ini"));
-        }
-
         [Fact]
         public void Show_WritesTheToastWithItsOwnImage()
         {
@@ -62,7 +59,7 @@ namespace pelravel.DraneNo.Tests
             File.WriteAllText(sOtherImagePath, "");
 
             Assert.True(Create(sAppId, sImagePath, sConfigurationPath).Show(sOtherImagePath, "Hello" + Environment.NewLine + "world"));
-            Assert.Equal("AppId=" + sAppId + Environment.NewLine + "ImagePath=" + sOtherImagePath + Environment.NewLine + "Content=Hello///r///nworld", ReadToastS());
+            Assert.Equal("AppId=" + sAppId + Environment.NewLine + "ImagePath=" + sOtherImagePath + Environment.NewLine + "Content=Hello///r///nworld", File.ReadAllText(sToastSPath));
         }
 
         [Fact]
@@ -71,7 +68,7 @@ namespace pelravel.DraneNo.Tests
             evriLia toaster = Create(sAppId, sImagePath, sConfigurationPath);
 
             Assert.True(toaster.Show("Hello"));
-            Assert.Contains("ImagePath=" + sImagePath + Environment.NewLine + "Content=Hello", ReadToastS());
+            Assert.Contains("ImagePath=" + sImagePath + Environment.NewLine + "Content=Hello", File.ReadAllText(sToastSPath));
             Assert.False(toaster.Show(""));
             Assert.Equal(evriLia.evriLiaErrorCode.ContentText_Failed, toaster.ErrorCode);
             Assert.True(toaster.Show("Again"));
@@ -84,9 +81,9 @@ namespace pelravel.DraneNo.Tests
             Assert.False(toaster.Show("Hello"));
             Assert.True(toaster.Show(sImagePath, "Hello"));
 
-            File.Delete(Path.Combine(sConfigurationPath, "_ToastS.ini"));
+            File.Delete(sToastSPath);
             Assert.False(Create(sAppId, sImagePath, sConfigurationPath + "missing").Show(sImagePath, "Hello"));
-            Assert.False(File.Exists(Path.Combine(sConfigurationPath, "_ToastS.ini")));
+            Assert.False(File.Exists(sToastSPath));
         }
 
         [Fact]
