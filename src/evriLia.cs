@@ -42,7 +42,7 @@ namespace pelravel.DraneNo
         protected string sConfigurationPath = "";
 
         protected FileSystemWatcher ToastSendFileWatcher;   // The _ToastR file in configuration folder
-        Dictionary<string, List<string>> dDataSet = new Dictionary<string, List<string>> { };
+        SortedDictionary<string, List<string>> dDataSet = new SortedDictionary<string, List<string>> { };
         private System.Timers.Timer ProcessTimer;     // for _ToastS file in configuration folder
         private readonly List<string> lAppIds = new List<string>()
         {
@@ -65,11 +65,13 @@ namespace pelravel.DraneNo
             // Internal 
             RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             RegistryKey rkPELRAVELSoftware = rk.OpenSubKey(@"SOFTWARE\PELRAVEL\PELRAVEL Toast Server", false);
+            rk.Close();
             if( rkPELRAVELSoftware == null )
             {
                 ErrorCode = evriLiaErrorCode.InternalReference_Failed;
                 return; // ERRER. Not install PELRAVEL's products.
             }
+            rkPELRAVELSoftware.Close();
 
             // AppId check
             if (_sAppId == null || _sAppId == "" || lAppIds.IndexOf(_sAppId) < 0)
@@ -117,6 +119,8 @@ namespace pelravel.DraneNo
 
         private void ProcessTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // Show adds to the queue on the caller's thread while this runs on a pool thread.
+            lock (dDataSet)
             if (dDataSet.Count > 0)
             {
                 // Write _ToastS file until finished
@@ -139,10 +143,24 @@ namespace pelravel.DraneNo
                 // without regard to case.
                 if (e.Name.IndexOf("_ToastR.ini", StringComparison.InvariantCultureIgnoreCase) >= 0)
                 {
-                    string sResult = System.IO.File.ReadAllText(e.FullPath);
-                    // The reply file is deleted after reading, so the next reply is a new write
-                    // and raises a fresh Changed event.
-                    System.IO.File.Delete(e.FullPath);
+                    string sResult = null;
+                    // The other side may still hold the reply file open when Changed fires: waits
+                    // up to 100 × 10 ms = 1 second for it. The reply file is deleted after reading,
+                    // so the next reply is a new write and raises a fresh Changed event.
+                    for (int n = 0; n < 100 && sResult == null; n++)
+                    {
+                        try
+                        {
+                            sResult = System.IO.File.ReadAllText(e.FullPath);
+                            System.IO.File.Delete(e.FullPath);
+                        }
+                        catch (IOException)
+                        {
+                            Thread.Sleep(10);
+                        }
+                    }
+                    if (sResult == null)
+                        return;
                     if (ActivatedEvent != null)
                     {
                         ResultEventArgs r = new ResultEventArgs();
@@ -171,11 +189,14 @@ namespace pelravel.DraneNo
             {
                 if (CheckInput(_sImagePath, _sContentText) == true)
                 {
-                    // The key is the time to the millisecond plus a random number, which keeps two
-                    // messages queued in the same millisecond from colliding. A repeated key would
-                    // make Add throw.
-                    dDataSet.Add(DateTime.Now.ToString("HH:mm:ss.fff") + r.Next(), new List<string>() { _sImagePath, _sContentText });
-                    ProcessTimer.Enabled = true;
+                    // The key is the time to the millisecond, which keeps the sorted queue in the
+                    // order of the calls, plus a random number, which keeps two messages queued in
+                    // the same millisecond from colliding. A repeated key would make Add throw.
+                    lock (dDataSet)
+                    {
+                        dDataSet.Add(DateTime.Now.ToString("HH:mm:ss.fff") + r.Next(), new List<string>() { _sImagePath, _sContentText });
+                        ProcessTimer.Enabled = true;
+                    }
 
                     // Waits up to 100 × 10 ms = 1 second for the queue to empty. With a 300 ms
                     // tick, about three queued messages fit in that time. The method returns true
@@ -205,8 +226,11 @@ namespace pelravel.DraneNo
             if (ErrorCode < evriLiaErrorCode.NotSupported)
                 if (CheckInput(sImagePath, _sContentText) == true)
                 {
-                    dDataSet.Add(DateTime.Now.ToString("HH:mm:ss.fff") + r.Next(), new List<string>() { sImagePath, _sContentText });
-                    ProcessTimer.Enabled = true;
+                    lock (dDataSet)
+                    {
+                        dDataSet.Add(DateTime.Now.ToString("HH:mm:ss.fff") + r.Next(), new List<string>() { sImagePath, _sContentText });
+                        ProcessTimer.Enabled = true;
+                    }
 
                     for (n = 0; n < 100; n++)
                     {

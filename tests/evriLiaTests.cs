@@ -100,6 +100,17 @@ namespace pelravel.DraneNo.Tests
             Assert.Equal("Activated=Hello", sResult);
             Assert.False(File.Exists(sReplyPath));
 
+            // The other side still holds the reply file open when Changed fires
+            activated.Reset();
+            using (StreamWriter writer = new StreamWriter(new FileStream(sReplyPath, FileMode.Create, FileAccess.Write, FileShare.None)))
+            {
+                writer.Write("Activated=Held");
+                writer.Flush();
+                Thread.Sleep(500);
+            }
+            Assert.True(activated.WaitOne(5000));
+            Assert.Equal("Activated=Held", sResult);
+
             activated.Reset();
             toaster.Release();
             File.WriteAllText(sReplyPath, "Activated=Again");
